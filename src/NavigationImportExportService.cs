@@ -49,7 +49,7 @@ namespace GALREVAN.UsersMng.ImportExportBusiness
         {
             // On import, each record is mapped to a create request and created under the actor
             // supplied by the base class, not the user who queued the job.
-            await HandleImportJsonFile(applicationId, filePath, true,
+            await HandleImportJsonFile<IEnumerable<NavigationModel>>(applicationId, filePath, true,
                 async (x, data, fakeActor) =>
                 {
                     IEnumerable<NavigationCreateRequestModel> createRequestModels = data.Select(x => x.AutoMap<NavigationModel, NavigationCreateRequestModel>());

@@ -45,7 +45,7 @@ namespace GALREVAN.UsersMng.ImportExportBusiness
         {
             // The records read from the file go to SaveAsync unchanged, with the actor supplied by
             // the base class.
-            await HandleImportJsonFile(applicationId, filePath, true,
+            await HandleImportJsonFile<IEnumerable<RightModel>>(applicationId, filePath, true,
                 async (x, data, fakeActor) =>
                 {
                     return await _rightService.SaveAsync(x, data, fakeActor);

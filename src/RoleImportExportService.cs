@@ -67,7 +67,7 @@ namespace GALREVAN.UsersMng.ImportExportBusiness
         {
             // Inside the callback, applicationId is the callback's own argument and shadows the
             // method parameter.
-            await HandleImportJsonFile(applicationId, filePath, true,
+            await HandleImportJsonFile<IEnumerable<RoleDetailModel>>(applicationId, filePath, true,
                 async (applicationId, data, fakeActor) =>
                 {
                     IEnumerable<RoleCreateModel> createModels = data.Select(x =>
