@@ -36,28 +36,27 @@ namespace GALREVAN.UsersMng.ImportExportBusiness
             // Each page costs one page query plus one rights query per role on that page.
             await HandleExportJsonFile<RoleDetailModel, RoleQueryModel>(applicationId, rootPath, filename, queryModel, async (x, s) =>
             {
-                var rolePagi = await _roleService.GetPageAsync(x, s);
-                var realRoles = rolePagi.Content;
+                var rolePage = await _roleService.GetPageAsync(x, s);
 
-                List<RoleDetailModel> res = new();
-                foreach (var role in realRoles)
+                List<RoleDetailModel> roleDetails = new();
+                foreach (var role in rolePage.Content)
                 {
                     var rights = await _roleService.ListRightsInRoleAsync(x, role.Id);
-                    RoleDetailModel realRole = role.AutoMap<RoleModel, RoleDetailModel>();
-                    realRole.ListRights = rights.ToList();
-                    res.Add(realRole);
+                    RoleDetailModel roleDetail = role.AutoMap<RoleModel, RoleDetailModel>();
+                    roleDetail.ListRights = rights.ToList();
+                    roleDetails.Add(roleDetail);
                 }
 
                 // The paging figures are copied from the role page so that the page count the base
                 // class sees is unchanged by the enrichment.
                 return new Pagination<RoleDetailModel>()
                 {
-                    Content = res,
-                    CurrentPage = rolePagi.CurrentPage,
-                    PageSize = rolePagi.PageSize,
-                    NumberOfRecords = rolePagi.NumberOfRecords,
-                    TotalPages = rolePagi.TotalPages,
-                    TotalRecords = rolePagi.TotalRecords
+                    Content = roleDetails,
+                    CurrentPage = rolePage.CurrentPage,
+                    PageSize = rolePage.PageSize,
+                    NumberOfRecords = rolePage.NumberOfRecords,
+                    TotalPages = rolePage.TotalPages,
+                    TotalRecords = rolePage.TotalRecords
                 };
             });
         }
