@@ -50,10 +50,10 @@ namespace GALREVAN.UsersMng.ImportExportBusiness
             // On import, each record is mapped to a create request and created under the actor
             // supplied by the base class, not the user who queued the job.
             await HandleImportJsonFile<IEnumerable<NavigationModel>>(applicationId, filePath, true,
-                async (x, data, fakeActor) =>
+                async (applicationId, data, fakeActor) =>
                 {
                     IEnumerable<NavigationCreateRequestModel> createRequestModels = data.Select(x => x.AutoMap<NavigationModel, NavigationCreateRequestModel>());
-                    return await _navigationService.CreateAsync(x, createRequestModels, fakeActor.UserId);
+                    return await _navigationService.CreateAsync(applicationId, createRequestModels, fakeActor.UserId);
                 });
         }
 

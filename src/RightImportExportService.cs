@@ -46,9 +46,9 @@ namespace GALREVAN.UsersMng.ImportExportBusiness
             // The records read from the file go to SaveAsync unchanged, with the actor supplied by
             // the base class.
             await HandleImportJsonFile<IEnumerable<RightModel>>(applicationId, filePath, true,
-                async (x, data, fakeActor) =>
+                async (applicationId, data, fakeActor) =>
                 {
-                    return await _rightService.SaveAsync(x, data, fakeActor);
+                    return await _rightService.SaveAsync(applicationId, data, fakeActor);
                 });
         }
 
